@@ -13,7 +13,6 @@ using Firebase.Messaging;
 using UnityEngine.UI;
 using SimpleJSON;
 
-using JsonFx.Json;
 using GameAnalyticsSDK;
 /// <summary>
 /// A Singleton class, Manager to Game Progress.
@@ -636,7 +635,7 @@ public class GameManager : MonoBehaviour
                     prevLevelEnd = ws.EndLevel;
                     int worldNum = ws.Number;
                     // only add world if it has been developed
-                    if (Levels.Count >= ws.EndLevel && WorldSet[(worldNum - 1)].Number != worldNum)
+                    if (Levels.Count >= ws.EndLevel && (WorldSet.Count < worldNum || WorldSet[(worldNum - 1)].Number != worldNum))
                     {
                         // A world numbered past the current list is appended; otherwise it is
                         // inserted at its number, pushing later worlds back.
