@@ -97,7 +97,7 @@ public class GameManagerTests
     // Both launches of InitLevels (from Awake and from Start) have had their answer.
     bool Loaded() => Count("Kochava: event levels_load_") == 2;
 
-    void Frames(Func<bool> until, float seconds = 0.02f)
+    void Frames(Func<bool> until, float seconds = 0.005f)
     {
         Stopwatch clock = Stopwatch.StartNew();
         while (!until() && clock.Elapsed.TotalSeconds < 20)
@@ -285,7 +285,7 @@ public class GameManagerTests
         Assert.Equal("ConsentDialog(Clone)", manager.ConsentDialog.name);
         Assert.DoesNotContain("Loading scene 1", Log);
         Assert.DoesNotContain("AppLovin: SDK initialized", Log);
-        Frames(() => Time.time > 16);
+        Frames(() => Time.time > 16, 0.5f);
         Assert.DoesNotContain("going to initflowall in backup", Log);
 
         manager.ConsentResponded();
