@@ -24,9 +24,9 @@ namespace SimpleJSON
 
         public JSONNode this[string key] => element.ValueKind == JsonValueKind.Object && element.TryGetProperty(key, out JsonElement value) ? From(value) : null;
 
-        public JSONNode this[int index] => index >= 0 && index < Count && element.ValueKind == JsonValueKind.Array ? From(element[index]) : null;
+        public JSONNode this[int index] => index >= 0 && index < Count ? From(element[index]) : null;
 
-        public int Count => element.ValueKind == JsonValueKind.Array ? element.GetArrayLength() : element.ValueKind == JsonValueKind.Object ? element.EnumerateObject().Count() : 0;
+        public int Count => element.ValueKind == JsonValueKind.Array ? element.GetArrayLength() : 0;
 
         public JSONArray AsArray => this as JSONArray;
 

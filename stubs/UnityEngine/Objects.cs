@@ -42,7 +42,7 @@ namespace UnityEngine
         /// <summary>Adds a component; fields sets what a scene would have serialized, before Awake runs.</summary>
         public T AddComponent<T>(Action<T> fields = null) where T : Component, new()
         {
-            T component = new T { gameObject = this, name = name };
+            T component = new T { gameObject = this };
             fields?.Invoke(component);
             components.Add(component);
             Engine.Add(component);
@@ -56,11 +56,7 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
     }
 
-    public class Behaviour : Component
-    {
-    }
-
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         public void StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
     }
