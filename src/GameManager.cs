@@ -98,7 +98,6 @@ public class GameManager : MonoBehaviour
         MapLoaded = false;
 
         InitUI();
-        InitGame();
 
         // The stored flag is 0 or 1, so the volume is either muted or full.
         AudioListener.volume = PlayerPrefs.GetInt("sound_on", 1);
@@ -176,9 +175,9 @@ public class GameManager : MonoBehaviour
 		// TimeSpan.Zero asks for a fetch with no cache age, so the newest values are requested
 		// every launch.
 		Task fetchTask = FirebaseRemoteConfig.FetchAsync(TimeSpan.Zero);
-        // The continuation can run off Unity's main thread, and it goes on to load levels and open
-        // the map.
-        fetchTask.ContinueWith(FetchConfigComplete);
+        // The continuation goes on to load levels and open the map, so it runs on Unity's main
+        // thread.
+        fetchTask.ContinueWith(FetchConfigComplete, TaskScheduler.FromCurrentSynchronizationContext());
 
         GameAdManager.Instance.loadAvailableBanner();
         StartCoroutine(RefreshBanner());
@@ -276,7 +275,10 @@ public class GameManager : MonoBehaviour
 
     void InitLevels(bool skipFetch)
     {
-        LoadLevelsFromCollections();
+        if (Levels.Count == 0)
+        {
+            LoadLevelsFromCollections();
+        }
         // Shows a store dialog when the remote minimum version is above this build's, but loading
         // carries on regardless.
         if (ForceUpdateVersion > CurrentVersion)
@@ -298,7 +300,9 @@ public class GameManager : MonoBehaviour
             Debug.Log("about to download stuff ");
             InitCacheAndProcessLevels();
         }
-        // Each call adds the handlers again, so these fire once per completed InitLevels call.
+        // Removed first, so a later call does not add the handlers twice.
+        FirebaseMessaging.TokenReceived -= OnTokenReceived;
+        FirebaseMessaging.MessageReceived -= OnMessageReceived;
         FirebaseMessaging.TokenReceived += OnTokenReceived;
         FirebaseMessaging.MessageReceived += OnMessageReceived;
     }
@@ -423,9 +427,9 @@ public class GameManager : MonoBehaviour
         Debug.Log("Starting backup init flow all");
         yield return new WaitForSeconds(15);
         Debug.Log("fifteen seconds, checking consent");
-        // While the consent dialog is open, the backup leaves starting the SDKs to
-        // ConsentResponded.
-        if (ConsentInitialized)
+        // While the consent dialog is open, or consent is required and not granted, the backup
+        // leaves starting the SDKs to the consent check and ConsentResponded.
+        if (ConsentInitialized || (Kochava.Tracker.GetConsentRequired() && !Kochava.Tracker.GetConsentGranted()))
         {
             // leave if it's in progress
             yield break;
@@ -627,7 +631,7 @@ public class GameManager : MonoBehaviour
         {
             for (int i = 0; i < worldsArray.AsArray.Count; i++)
             {
-                count = i;
+                count = WorldSet.Count;
                 if (worldsArray[i] != null && worldsArray[i]["name"] != null)
                 {
                     WorldType ws = new WorldType(worldsArray[i]);
@@ -644,7 +648,7 @@ public class GameManager : MonoBehaviour
                          }
                         else
                         {
-                            WorldSet.Insert(worldNum, ws);
+                            WorldSet.Insert(worldNum - 1, ws);
                         }
                     }
                 }

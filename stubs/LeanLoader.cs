@@ -1,6 +1,6 @@
 // Stand-in for LeanLoader: a real HTTP request (a form POST of the post params when they are set, else a GET),
-// answered on the main thread. A good body is kept in PlayerPrefs under the URL when the cache is used, and
-// answers a failed request when the cache is the backup.
+// started and answered on the main thread. A good body is kept in PlayerPrefs under the URL when the cache is used,
+// and answers a failed request when the cache is the backup.
 using UnityEngine;
 
 public class LLOptions
@@ -51,6 +51,7 @@ public static class LeanLoader
 
     public static LeanLoading load(string url, LLOptions options)
     {
+        Engine.CheckMainThread("LeanLoader.load");
         LeanLoading loading = new LeanLoading();
         Request(url, options, loading);
         return loading;

@@ -94,8 +94,8 @@ public class GameManagerTests
 
     int Count(string text) => Regex.Matches(Log, Regex.Escape(text)).Count;
 
-    // Both launches of InitLevels (from Awake and from Start) have had their answer.
-    bool Loaded() => Count("Kochava: event levels_load_") == 2;
+    // InitLevels has had its answer.
+    bool Loaded() => Count("Kochava: event levels_load_") == 1;
 
     void Frames(Func<bool> until, float seconds = 0.005f)
     {
@@ -143,7 +143,7 @@ public class GameManagerTests
         Frames(Loaded);
         Assert.Contains("Fetch encountered an error.", Log);
         Assert.Contains("Fetch failed for unknown reason", Log);
-        Assert.Equal(2, Count("Backend: POST /levels"));
+        Assert.Equal(1, Count("Backend: POST /levels"));
         Assert.Equal(1, Count("Loading scene 1"));
     }
 
@@ -176,19 +176,19 @@ public class GameManagerTests
     {
         Launch(Config());
         Frames(Loaded);
-        Assert.Equal(2, Count("Backend: POST /levels lastUpdated=0"));
+        Assert.Equal(1, Count("Backend: POST /levels lastUpdated=0"));
         Assert.Equal("Server", manager.WorldSet[5].Name);
         Assert.Equal(6, manager.WorldSet.Count);
         Assert.Equal(new[] { 40, 90 }, new[] { manager.topTime(5), manager.avgTime(5) });
         Assert.Equal(new[] { 0, 0 }, new[] { manager.topTime(6), manager.avgTime(6) });
         Assert.Equal(new[] { 216, 4, 30 }, new[] { manager.Levels[216].levelNumber, manager.GetTotalTiles(216), manager.topTime(216) });
-        Assert.Equal(new[] { 1000, 2 }, new[] { manager.Levels[432].levelNumber, manager.GetTotalTiles(432) });
+        Assert.Equal(new[] { 1000, 2 }, new[] { manager.Levels[217].levelNumber, manager.GetTotalTiles(217) });
         Assert.Equal(ServerLevels, PlayerPrefs.GetString(backendUrl + "levels"));
         Assert.Equal(1, Count("Loading scene 1"));
 
         Launch(Config());
         Frames(Loaded);
-        Assert.Equal(2, Count("Backend: POST /levels lastUpdated=77"));
+        Assert.Equal(1, Count("Backend: POST /levels lastUpdated=77"));
     }
 
     [Fact]
@@ -198,9 +198,8 @@ public class GameManagerTests
             + "{\"name\": \"Later\", \"startingLevel\": 241, \"endLevel\": 999, \"number\": 9}]}");
         Launch(Config());
         Frames(Loaded);
-        // Seven is appended, Six inserted at its number, Later skipped; the second answer (InitGame runs in both
-        // Awake and Start) inserts both again, as neither stands at its number.
-        Assert.Equal(new[] { "Seven", "Six", "Six", "Seven" }, manager.WorldSet.Skip(5).Select(w => w.Name));
+        // Seven is appended, Six inserted at its number, Later skipped.
+        Assert.Equal(new[] { "Six", "Seven" }, manager.WorldSet.Skip(5).Select(w => w.Name));
     }
 
     [Fact]
@@ -212,25 +211,25 @@ public class GameManagerTests
 
         Launch(Config());
         Frames(Loaded);
-        Assert.Equal(2, Count("Kochava: event levels_load_success 77"));
+        Assert.Equal(1, Count("Kochava: event levels_load_success 77"));
         Assert.Equal("Server", manager.WorldSet[5].Name);
 
         PlayerPrefs.DeleteAll();
         Launch(Config());
         Frames(Loaded);
         Assert.Contains("Kochava: event levels_load_failed Response status code does not indicate success: 404", Log);
-        Assert.Equal(new[] { "Offline Mode", "152", "153" }, Stall());
+        Assert.Equal(new[] { "Offline Mode", "152", "153", "6" }, Stall());
 
-        Serve("{\"lastUpdated\": \"78\"}");
+        Serve("{\"lastUpdated\": \"78\", \"worlds\": [{\"name\": \"Later\", \"startingLevel\": 211, \"endLevel\": 240, \"number\": 9}]}");
         Launch(Config());
         Frames(Loaded);
-        Assert.Equal(new[] { "Coming Soon!", "152", "153" }, Stall());
+        Assert.Equal(new[] { "Coming Soon!", "242", "243", "6" }, Stall());
     }
 
     string[] Stall()
     {
         WorldType stall = manager.WorldSet.Last();
-        return new[] { stall.Name, stall.StartingLevel.ToString(), stall.EndLevel.ToString() };
+        return new[] { stall.Name, stall.StartingLevel.ToString(), stall.EndLevel.ToString(), stall.Number.ToString() };
     }
 
     [Fact]
@@ -269,10 +268,9 @@ public class GameManagerTests
         Frames(Loaded);
         WorldType repeated = manager.WorldSet[5];
         Assert.Equal(new[] { "World 1", "151", "180", "6" }, new[] { repeated.Name, repeated.StartingLevel.ToString(), repeated.EndLevel.ToString(), repeated.Number.ToString() });
-        Assert.Equal(new[] { "Offline Mode", "182", "183" }, Stall());
-        Assert.Equal(7, manager.WorldSet.Last().Number);
-        Assert.Equal(151, manager.Levels[433].levelNumber);
-        Assert.Same(manager.Levels[1].layout, manager.Levels[433].layout);
+        Assert.Equal(new[] { "Offline Mode", "182", "183", "7" }, Stall());
+        Assert.Equal(151, manager.Levels[217].levelNumber);
+        Assert.Same(manager.Levels[1].layout, manager.Levels[217].layout);
         Assert.Equal("31", Scenes.Parameters["level"]);
     }
 
@@ -287,6 +285,7 @@ public class GameManagerTests
         Assert.DoesNotContain("AppLovin: SDK initialized", Log);
         Frames(() => Time.time > 16, 0.5f);
         Assert.DoesNotContain("going to initflowall in backup", Log);
+        Assert.Single(manager.Levels, level => level.levelNumber == 1);
 
         manager.ConsentResponded();
         Assert.False(manager.ConsentDialog);
@@ -325,10 +324,10 @@ public class GameManagerTests
     public void BannerIsShownAtLaunchAndRefreshedAtTheRemoteRate()
     {
         Launch(Config(", \"bannerRefreshRate\": 5"));
-        Assert.Contains("AppLovin: banner shown", Log);
         Frames(() => Time.time >= 31, 0.5f);
+        Assert.Contains("AppLovin: banner shown", Log);
         int refreshed = Count("AppLovin: banner hidden");
-        Frames(() => Time.time >= 36.6, 0.5f);
+        Frames(() => Time.time >= 42.6, 0.5f);
         Assert.Equal(refreshed + 2, Count("AppLovin: banner hidden"));
     }
 
@@ -357,8 +356,7 @@ public class GameManagerTests
         manager.moveWorldToBack(30);
         WorldType copy = manager.WorldSet[5];
         Assert.Equal(new[] { 151, 180, 6 }, new[] { copy.StartingLevel, copy.EndLevel, copy.Number });
-        Assert.Equal(new[] { "Offline Mode", "183", "184" }, Stall());
-        Assert.Equal(7, manager.WorldSet.Last().Number);
+        Assert.Equal(new[] { "Offline Mode", "183", "184", "7" }, Stall());
         Assert.Equal(new[] { 151, 180 }, new[] { manager.Levels[151].levelNumber, manager.Levels[180].levelNumber });
         Assert.Same(manager.Levels[1].layout, manager.Levels[151].layout);
     }
@@ -396,7 +394,7 @@ public class GameManagerTests
         Launch(Config());
         Frames(Loaded);
         Assert.Contains("Kochava: event app_launch", Log);
-        Assert.Equal(2, Count("Kochava: event levels_load_success 77"));
+        Assert.Equal(1, Count("Kochava: event levels_load_success 77"));
         Assert.Contains("Received attribution data: {\"attribution\":\"false\"}", Log);
     }
 
@@ -405,7 +403,7 @@ public class GameManagerTests
     {
         Launch(Config());
         Frames(Loaded);
-        Assert.Equal(2, Count("Received Registration Token"));
+        Assert.Equal(1, Count("Received Registration Token"));
         FirebaseMessaging.Deliver("sender-1");
         Assert.Contains("Received a new message from: sender-1", Log);
         FB.SetGameShown(false);

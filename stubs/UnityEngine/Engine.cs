@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's player loop: the host calls Engine.Step once a frame. It runs Start on new
-// components, Update on every live one, then the coroutines that are due, then the work queued for the main
-// thread (continuations of tasks started in game code, and answers of downloads). Not a Unity API.
+// components, Update on every live one, then the coroutines that are due, then the work posted to the main
+// thread's context (continuations scheduled on it, and answers of downloads). Not a Unity API.
 using System.Collections;
 using System.Reflection;
 
@@ -15,25 +15,16 @@ namespace UnityEngine
             public float resumeAt;
         }
 
-        private class MainThread : TaskScheduler
+        /// <summary>The main thread's context, as Unity's: what is posted to it runs at the end of a frame.</summary>
+        private class MainThread : SynchronizationContext
         {
-            private readonly Queue<Task> queue = new Queue<Task>();
+            private readonly Queue<Action> queue = new Queue<Action>();
 
-            protected override void QueueTask(Task task)
+            public override void Post(SendOrPostCallback callback, object state)
             {
                 lock (queue)
                 {
-                    queue.Enqueue(task);
-                }
-            }
-
-            protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => !taskWasPreviouslyQueued && TryExecuteTask(task);
-
-            protected override IEnumerable<Task> GetScheduledTasks()
-            {
-                lock (queue)
-                {
-                    return queue.ToArray();
+                    queue.Enqueue(() => callback(state));
                 }
             }
 
@@ -41,22 +32,22 @@ namespace UnityEngine
             {
                 while (true)
                 {
-                    Task task;
+                    Action action;
                     lock (queue)
                     {
                         if (queue.Count == 0)
                         {
                             return;
                         }
-                        task = queue.Dequeue();
+                        action = queue.Dequeue();
                     }
-                    TryExecuteTask(task);
-                    LogFault(task);
+                    Run(action);
                 }
             }
         }
 
         private static MainThread main = new MainThread();
+        private static Thread mainThread;
         private static List<Component> components = new List<Component>();
         private static List<Component> started = new List<Component>();
         private static List<Coroutine> coroutines = new List<Coroutine>();
@@ -116,7 +107,16 @@ namespace UnityEngine
         }
 
         /// <summary>Runs an action on the main thread at the end of the next frame.</summary>
-        internal static void Post(Action action) => Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, main);
+        internal static void Post(Action action) => main.Post(state => action(), null);
+
+        /// <summary>Throws off the main thread, as Unity's own calls do.</summary>
+        internal static void CheckMainThread(string call)
+        {
+            if (Thread.CurrentThread != mainThread)
+            {
+                throw new InvalidOperationException(call + " can only be called from the main thread");
+            }
+        }
 
         private static void Resume(Coroutine coroutine)
         {
@@ -140,19 +140,23 @@ namespace UnityEngine
             }
         }
 
-        // Game code runs as a task of the main thread, so a continuation it starts comes back to the main thread.
+        // Game code runs on the main thread with its context, as in Unity; the thread that calls the engine is the main thread.
         private static void Run(Action action)
         {
-            Task task = new Task(action);
-            task.RunSynchronously(main);
-            LogFault(task);
-        }
-
-        private static void LogFault(Task task)
-        {
-            if (task.IsFaulted)
+            SynchronizationContext host = SynchronizationContext.Current;
+            mainThread = Thread.CurrentThread;
+            SynchronizationContext.SetSynchronizationContext(main);
+            try
             {
-                Console.WriteLine("Exception: " + task.Exception.InnerException);
+                action();
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Exception: " + e);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(host);
             }
         }
     }
