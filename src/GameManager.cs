@@ -88,7 +88,7 @@ public class GameManager : MonoBehaviour
         // carries on running the rest of Awake.
         if (Instance == null)
         {
-            Instance = this as GameManager;
+            Instance = this;
         }
         else if (Instance != this)
         {
@@ -118,7 +118,7 @@ public class GameManager : MonoBehaviour
     {
         System.Random rnd = new System.Random();
         int index = rnd.Next(tips.Length);
-        TipText.text = tips[index].ToString();
+        TipText.text = tips[index];
 
         VersionText.text = "v " + CurrentVersion.ToString();
     }
@@ -396,10 +396,9 @@ public class GameManager : MonoBehaviour
         Application.RequestAdvertisingIdentifierAsync(
            delegate (string advertisingId, bool trackingEnabled, string error)
            {
-               string udid = advertisingId;
-               Debug.Log(("advertisingId " + advertisingId + " " + trackingEnabled + " " + error));
+               Debug.Log("advertisingId " + advertisingId + " " + trackingEnabled + " " + error);
                
-               Kochava.Tracker.SetIdentityLink(new Dictionary<string, string> { { "device-id", udid } });
+               Kochava.Tracker.SetIdentityLink(new Dictionary<string, string> { { "device-id", advertisingId } });
                Debug.Log("Sending App Launch Event");
                PlayerStat player = new PlayerStat();
                player.SendEvent("app_launch");
