@@ -24,13 +24,13 @@ public class GameManager : MonoBehaviour
     /// <summary>
     /// Game Level Selector object.
     /// </summary>
-    public Assets.Plugins.SmartLevelsMap.Scripts.LevelSelector GameLevelSelector;
+    public LevelSelector GameLevelSelector;
 
     public Text VersionText;
     public Text TipText;
     private string[] tips = new string[] {"There are 144 total Mahjong Tiles!", "You can undo your previous move!", "Use the clue button to help find a match", "Each tile is a set of 4", "Match the top tiles first!", "Match the outside tiles first!", "Match the tiles which will free the most!", "Horizontal rows are more difficult to clear!", "Matching a wrong pair will lead to a loss later!", "Tile Fox Games loves you!", "New levels released weekly!", "Focus on long rows or tall stacks", "Always plan ahead!", "Be careful when only 3 matching tiles are free","When 4 identical tiles are free, match away!","Hakuna Matata! It means no worries!", "Top times updated weekly!"};
 
-    public List<Assets.Scripts.Level> Levels = new List<Assets.Scripts.Level>();
+    public List<Level> Levels = new List<Level>();
 
     private static IMapProgressManager _mapProgressManager = new PlayerPrefsMapProgressManager();
 
@@ -375,7 +375,7 @@ public class GameManager : MonoBehaviour
 			{
 				// Bundled levels get indices from 0 with times of 0, so topTime and avgTime fall
 				// back to the remote defaults until the server sends times.
-				Levels.Add(new Assets.Scripts.Level(i, layoutSet[level], 0, 0));
+				Levels.Add(new Level(i, layoutSet[level], 0, 0));
 				i++;
 			}
 		}
@@ -592,7 +592,7 @@ public class GameManager : MonoBehaviour
                 // Inserting at worldStartLevel and advancing it keeps the copied layouts in the
                 // same order as the source world; each copy shifts later entries of Levels up by
                 // one.
-                Levels.Insert(worldStartLevel, new Assets.Scripts.Level(worldStartLevel, Levels[i].layout, Levels[i].avgTime, Levels[i].topTime));
+                Levels.Insert(worldStartLevel, new Level(worldStartLevel, Levels[i].layout, Levels[i].avgTime, Levels[i].topTime));
                 worldStartLevel++;
             }
 
@@ -638,7 +638,7 @@ public class GameManager : MonoBehaviour
                     prevLevelEnd = ws.EndLevel;
                     int worldNum = ws.Number;
                     // only add world if it has been developed
-                    if (Levels.Count >= ws.EndLevel && (WorldSet.Count < worldNum || WorldSet[(worldNum - 1)].Number != worldNum))
+                    if (Levels.Count >= ws.EndLevel && (WorldSet.Count < worldNum || WorldSet[worldNum - 1].Number != worldNum))
                     {
                         // A world numbered past the current list is appended; otherwise it is
                         // inserted at its number, pushing later worlds back.
@@ -678,10 +678,10 @@ public class GameManager : MonoBehaviour
                
                 // Extra worlds reuse the bundled worlds in turn (i % maxWorldCount), each starting
                 // right after the previous one and keeping its source's span.
-                int worldEndLevel = WorldSet[i % maxWorldCount].EndLevel - WorldSet[(i % maxWorldCount)].StartingLevel + worldStartLevel;
+                int worldEndLevel = WorldSet[i % maxWorldCount].EndLevel - WorldSet[i % maxWorldCount].StartingLevel + worldStartLevel;
                 prevLevelEnd = worldEndLevel;
                 count++;
-                WorldType ws = new WorldType(WorldSet[(i % maxWorldCount)].Name, worldStartLevel, worldEndLevel, count);
+                WorldType ws = new WorldType(WorldSet[i % maxWorldCount].Name, worldStartLevel, worldEndLevel, count);
                 WorldSet.Add(ws);
             }
 
@@ -692,7 +692,7 @@ public class GameManager : MonoBehaviour
             }
 
             // add stall levels
-            WorldType stallLevelWorld = new WorldType(disabledName, prevLevelEnd + 2, prevLevelEnd + 3, (count + 1));
+            WorldType stallLevelWorld = new WorldType(disabledName, prevLevelEnd + 2, prevLevelEnd + 3, count + 1);
             WorldSet.Add(stallLevelWorld);
         }
     }
@@ -722,7 +722,7 @@ public class GameManager : MonoBehaviour
                     // up with positions.
                     if (Levels.Count <= levelNumber)
                     {
-                        Levels.Add(new Assets.Scripts.Level(levelNumber, ProcessLevel(levelsArray[i]["tiles"].AsArray), avgTime, topTime));
+                        Levels.Add(new Level(levelNumber, ProcessLevel(levelsArray[i]["tiles"].AsArray), avgTime, topTime));
                     }
                     else
                     {
@@ -749,7 +749,7 @@ public class GameManager : MonoBehaviour
             // the loop runs from part up to the end level of the last playable world.
             if (Levels[i].levelNumber != 0)
             {
-                Levels.Add(new Assets.Scripts.Level(i, Levels[i % part].layout, Levels[i % part].avgTime, Levels[i % part].topTime));
+                Levels.Add(new Level(i, Levels[i % part].layout, Levels[i % part].avgTime, Levels[i % part].topTime));
             }
         }
         InitCompleted = true;
@@ -772,7 +772,7 @@ public class GameManager : MonoBehaviour
         for (int i = 0; i < tiles.Count; i++)
         {
 
-            SimpleJSON.JSONArray tilesArray = tiles[i].AsArray;
+            JSONArray tilesArray = tiles[i].AsArray;
             Vector2[] tilesRow = new Vector2[tilesArray.Count];
             for (int j = 0; j < tilesArray.Count; j++)
             {
